@@ -1876,7 +1876,7 @@ public class Game : MonoBehaviour{
 	public virtual float WaterHeightAtPosition(Vector3 Pos){
 
 		int WhichXarlos = (int)Mathf.Floor(Pos.z/WaterGridSize);
-		int JustIgnore = (int)(Mathf.Floor((Pos.x - MainThing.transform.position.x)/WaterGridSize) + WaterGridSize * WhichXarlos);
+		int JustIgnore = (int)(Mathf.Floor((Pos.x - MainThing.transform.position.x)/WaterGridSize) + 90 * WhichXarlos);
 
 		int ArrayIndex = (int)Mathf.Floor(Pos.x % WaterGridSize); //this one (left to right)
 		int RowIndex = (int)Mathf.Floor(Pos.z % WaterGridSize); //while this one (down to up) 
