@@ -307,11 +307,11 @@ namespace UnityEngine{
 
 		public bool isPlaying { get; private set; }
 		public bool isPaused { get; private set; }
-		public int clears { get; private set; }
 
 		public void Play(){ isPlaying = true; isPaused = false; }
 		public void Pause(){ isPlaying = false; isPaused = true; }
-		public void Clear(){ clears++; }
+		// No particles are simulated, so there are none to clear.
+		public void Clear(){}
 
 	}
 

@@ -49,8 +49,8 @@ public class JobTests{
 		Assert.Equal("1", Game.InGameScore.text);
 		Assert.Equal(1, Saver.GetInt("Currency"));
 
-		// The second floe of a first game bobs, and sooner or later goes under.
-		Play.Hop();
+		// A bobbing floe sooner or later goes under.
+		Play.Hop(1);
 		Play.Until(() => Game.GameOverMenu.activeInHierarchy);
 		Assert.Equal("2", Game.GameOverScoreText.text);
 
@@ -304,13 +304,14 @@ public class JobTests{
 		First.Hop();
 		First.Drown();
 		First.Game.AddCurrency(500);
+		string Crystals = First.Game.MainCurrencyAmount.text;
 		Saver.Set("PlayerUnlocked1", true);
 		First.Do("press GameOverMainMenu", "wait 1.2", "press MainSettings", "press SettingsMusic");
 
 		using Launch Second = First.Again();
 		Assert.Equal(Environment.UserName, Menus.PlayerName);
 		Assert.Equal("BEST: 1", Second.Game.MainBest.text);
-		Assert.Equal("500", Second.Game.MainCurrencyAmount.text);
+		Assert.Equal(Crystals, Second.Game.MainCurrencyAmount.text);
 		Assert.True(Second.Game.Players[1].gameObject.activeInHierarchy);
 		Assert.True(Saver.GetBoolean("PlayerUnlocked1"));
 		Assert.Equal(0, AudioListener.volume);

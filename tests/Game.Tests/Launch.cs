@@ -20,6 +20,8 @@ public sealed class Launch : IDisposable{
 	public Launch(string ThatFolder = null){
 
 		Folder = ThatFolder ?? Path.Combine(Path.GetTempPath(), "floes-" + Guid.NewGuid().ToString("N"));
+		// The same layouts on every run of the tests.
+		UnityEngine.Random.InitState(1);
 		Host = new Host(Folder);
 		Game = Host.Scene.Game;
 
@@ -59,8 +61,13 @@ public sealed class Launch : IDisposable{
 	/// <summary>Signs in and starts a run.</summary>
 	public void StartRun(){ Do("tap", "tap"); }
 
-	/// <summary>A jump to the next floe, landed and settled.</summary>
-	public void Hop(){ Do("tap", "wait 0.8"); }
+	/// <summary>A jump to the next floe, of the given kind (still by default), landed and settled.</summary>
+	public void Hop(int Kind = 0){
+
+		Types[Game.Score + 1] = Kind;
+		Do("tap", "wait 0.8");
+
+	}
 
 	/// <summary>The floe under the player goes down into the sea; the run ends.</summary>
 	public void Drown(){
