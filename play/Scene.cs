@@ -11,7 +11,7 @@ using UnityEngine.UI;
 public class Scene{
 
 	/// <summary>Every button that Game.ButtonWasPressed and Menus read, by name (StoreD is the StoreDoubler button).</summary>
-	public static readonly string[] ButtonNames = {
+	private static readonly string[] ButtonNames = {
 		"MainPlayer", "MainAwards", "MainBoards", "MainMore", "MainSettings", "MainStore",
 		"PlayerBack", "PlayerPlay", "PlayerUnlock", "StoreBack", "Store0", "Store1", "Store2", "StoreD",
 		"SettingsRemoveAds", "SettingsMusic", "SettingsHelp", "SettingsRestore", "SettingsBack",
