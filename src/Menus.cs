@@ -280,10 +280,7 @@ public class Menus : MonoBehaviour{
 
 			if(Paid){
 
-				MadePurchase = true;
-				Saver.Set("MadePurchase",true);
-				Saver.Save();
-				TheGame.CompletePurchase(ID);
+				Purchased(ID);
 
 			}else{
 
@@ -297,7 +294,19 @@ public class Menus : MonoBehaviour{
 
 	public virtual void Restore(){
 
-		Billing.Store.Restore(ID => TheGame.CompletePurchase(ID));
+		Billing.Store.Restore(Purchased);
+
+	}
+
+	/// <summary>
+	/// A product paid or restored: a purchase was made, and the game hands it out.
+	/// </summary>
+	private void Purchased(string ID){
+
+		MadePurchase = true;
+		Saver.Set("MadePurchase",true);
+		Saver.Save();
+		TheGame.CompletePurchase(ID);
 
 	}
 

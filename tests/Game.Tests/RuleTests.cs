@@ -247,6 +247,7 @@ public class RuleTests{
 		Second.Do("press MainSettings", "press SettingsRestore");
 		Assert.True(Saver.GetBoolean("Doubler"));
 		Assert.Equal(0, Saver.GetInt("Currency"));
+		Assert.True(Menus.MadePurchase && Saver.GetBoolean("MadePurchase"));
 
 	}
 
