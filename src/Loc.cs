@@ -26,13 +26,22 @@ public class Loc{
 		Texts = new Dictionary<string,string>();
 		TextAsset Asset = Resources.Load("Loc/" + Language) as TextAsset;
 
-		if(Asset != null) foreach(string Line in Asset.text.Split('\n')){
-			int At = Line.IndexOf('=');
-			if(At > 0) Texts[Line.Substring(0,At)] = Line.Substring(At+1).TrimEnd('\r');
-		}
+		if(Asset != null) Read(Asset.text, Texts);
 
 		Tables[Language] = Texts;
 		return Texts;
+
+	}
+
+	/// <summary>
+	/// Reads one Key=Value a line into the dictionary, as the texts here and the server's tunes are written.
+	/// </summary>
+	public static void Read(string Text, Dictionary<string,string> Into){
+
+		foreach(string Line in Text.Split('\n')){
+			int At = Line.IndexOf('=');
+			if(At > 0) Into[Line.Substring(0,At)] = Line.Substring(At+1).TrimEnd('\r');
+		}
 
 	}
 

@@ -63,10 +63,7 @@ public class Menus : MonoBehaviour{
 
 		if(!string.IsNullOrEmpty(Request.error)) yield break;
 
-		foreach(string Line in Request.text.Split('\n')){
-			int At = Line.IndexOf('=');
-			if(At > 0) Tunes[Line.Substring(0,At)] = Line.Substring(At+1).TrimEnd('\r');
-		}
+		Loc.Read(Request.text, Tunes);
 
 	}
 

@@ -207,7 +207,7 @@ public class JobTests{
 		// After three games, with a video ready, a reel may lie on a floe.
 		Saver.SetInt("GamesPlayed", 3);
 		UnityEngine.Random.InitState(5);
-		Func<bool> ReelOnFirstFloe = () => { foreach(Transform Child in Play.Floes[1].transform) if(Child.gameObject.layer == 13) return true; return false; };
+		Func<bool> ReelOnFirstFloe = () => Launch.HasChildOnLayer(Play.Floes[1], 13);
 		for(int i=0;i<400 && !ReelOnFirstFloe();i++) Game.GenerateLedges();
 		Assert.True(ReelOnFirstFloe());
 

@@ -78,6 +78,14 @@ public sealed class Launch : IDisposable{
 
 	}
 
+	/// <summary>Whether the floe holds something on that layer (10 oil, 11 a crystal, 13 a film reel).</summary>
+	public static bool HasChildOnLayer(GameObject Floe, int Layer){
+
+		foreach(Transform Child in Floe.transform) if(Child.gameObject.layer == Layer) return true;
+		return false;
+
+	}
+
 	public void Dispose(){
 
 		Assert.Equal(0, EngineLoop.Errors);

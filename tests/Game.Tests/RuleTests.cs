@@ -8,13 +8,6 @@ using Xunit;
 /// </summary>
 public class RuleTests{
 
-	private static bool HasChildOnLayer(GameObject Floe, int Layer){
-
-		foreach(Transform Child in Floe.transform) if(Child.gameObject.layer == Layer) return true;
-		return false;
-
-	}
-
 	[Fact]
 	public void FloeLayoutsKeepTheirRules(){
 
@@ -34,7 +27,7 @@ public class RuleTests{
 			for(int i=1;i<Types.Count;i++){
 				Assert.False(Types[i-1] == 1 && Types[i] == 1);
 				Assert.False(i >= 2 && Types[i-2] == 1 && Types[i-1] == 3 && Types[i] == 1);
-				if(Types[i] == 2) Assert.True(HasChildOnLayer(Play.Floes[i], 10) && !HasChildOnLayer(Play.Floes[i], 11));
+				if(Types[i] == 2) Assert.True(Launch.HasChildOnLayer(Play.Floes[i], 10) && !Launch.HasChildOnLayer(Play.Floes[i], 11));
 			}
 
 		}
