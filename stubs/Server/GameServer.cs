@@ -16,11 +16,7 @@ namespace Server{
 		/// <summary>The network's handler: the answer to a request, or null for an address it does not serve.</summary>
 		public static string Handle(string url, WWWForm form){
 			Dictionary<string, string> tunes = Load();
-			if(url.EndsWith("/Tune.php")){
-				StringBuilder text = new StringBuilder();
-				foreach(KeyValuePair<string, string> tune in tunes) text.Append(tune.Key + "=" + tune.Value + "\n");
-				return text.ToString();
-			}
+			if(url.EndsWith("/Tune.php")) return Text(tunes);
 			if(!url.EndsWith("/GameOver.php") || form == null) return null;
 			string device, score, name, check;
 			int points;
@@ -33,10 +29,15 @@ namespace Server{
 			tunes["TuneWorldRecord"] = points.ToString();
 			tunes["TuneWorldRecordName"] = name;
 			Directory.CreateDirectory(Application.persistentDataPath);
-			List<string> lines = new List<string>();
-			foreach(KeyValuePair<string, string> tune in tunes) lines.Add(tune.Key + "=" + tune.Value);
-			File.WriteAllLines(FilePath, lines);
+			File.WriteAllText(FilePath, Text(tunes));
 			return "record";
+		}
+
+		/// <summary>The tunes one Name=Value a line, as Tune.php answers them and the file keeps them.</summary>
+		private static string Text(Dictionary<string, string> tunes){
+			StringBuilder text = new StringBuilder();
+			foreach(KeyValuePair<string, string> tune in tunes) text.Append(tune.Key + "=" + tune.Value + "\n");
+			return text.ToString();
 		}
 
 		private static Dictionary<string, string> Load(){
