@@ -356,7 +356,9 @@ public class Game : MonoBehaviour{
 
 		Menu.CheckButtons();
 
+#if UNITY_EDITOR
 		if(Input.GetKeyDown("a")) StartCoroutine(CompletedRewardedVideo(0));
+#endif
 
 		if(Paused) return;
 
@@ -555,7 +557,7 @@ public class Game : MonoBehaviour{
 
 			// Once the swipe momentum drops below 0.2, the camera eases to the nearest multiple of
 			// PlayerSpacing, so it rests centred on one character.
-			if(Inertia < 0.2f){
+			if(Mathf.Abs(Inertia) < 0.2f){
 				
 				PlayerCam.position = new Vector3(PlayerCam.position.x,
 				                                 PlayerCam.position.y,
