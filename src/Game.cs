@@ -1874,6 +1874,7 @@ public class Game : MonoBehaviour{
 	/// % 12). Each cell holds 6 unshared vertices, so for x = 25.3 and z = 5.9 the column is 1, the
 	/// row is 5, and the vertex is 1*72 + 5*6 = 102, the first corner of that cell. Heights of
 	/// tiles that FixedUpdate skipped as off-screen are the last values written to them.
+	/// Each Z row spans 90 tiles, as Start builds them, so the tile index is column + 90 * row.
 	/// </summary>
 	public virtual float WaterHeightAtPosition(Vector3 Pos){
 
