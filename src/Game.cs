@@ -41,7 +41,7 @@ public class Game : MonoBehaviour{
 	private Vector3[] InitialPositions;
 	private List<int> Types;
 
-	private GameObject MainThing; //water
+	private GameObject Water;
 
 	private Vector3 TargetPlayerPosition;
 	public GameObject Oil;
@@ -119,7 +119,7 @@ public class Game : MonoBehaviour{
 	private int WaterGridSize = 12;
 	private int WaterTilesZ = 4;
 
-	private GameObject LegdeHolder;
+	private GameObject LedgeHolder;
 	private int[] ScoreAchievements;
 	private int[] CrackAchievements;
 	private int[] TarAchievements;
@@ -135,7 +135,7 @@ public class Game : MonoBehaviour{
 	private bool CamReset;
 	private int CurrencyThisGame;
 	private bool GotReel;
-	private List<Mesh> TheStuff;
+	private List<Mesh> LedgeMeshes;
 	private float LastPeriod;
 
 	public float baseWaveSpeed = 0.02f;
@@ -179,11 +179,11 @@ public class Game : MonoBehaviour{
 
 			if(GameObject.Find(i.ToString()) != null){
 
-				Transform thatone = GameObject.Find(i.ToString()).transform;
-				Players.Add(thatone);
+				Transform Character = GameObject.Find(i.ToString()).transform;
+				Players.Add(Character);
 				PlayerNames.Add((Loc.L("Player" + i.ToString())).ToUpper());
 
-				foreach(Transform child in thatone){
+				foreach(Transform child in Character){
 
 					if(child.gameObject.layer == 12){
 						
@@ -226,19 +226,19 @@ public class Game : MonoBehaviour{
 		Platforms = new List<GameObject>();
 		Types = new List<int>();
 
-		LegdeHolder = new GameObject("LedgeHolder");
+		LedgeHolder = new GameObject("LedgeHolder");
 		
 		GenerateLedges();
 
 		ChoosePlayer(Saver.GetInt("ChosenPlayer"));
 
-		MainThing = new GameObject("MainThing");
+		Water = new GameObject("Water");
 
-		Vector3 TempWater = MainThing.transform.position;
+		Vector3 TempWater = Water.transform.position;
 		TempWater.z += 21;
-		MainThing.transform.position = TempWater;
+		Water.transform.position = TempWater;
 
-		MainThing.transform.localScale = Vector3.one * 7f;
+		Water.transform.localScale = Vector3.one * 7f;
 
 		// Builds 4 rows of 90 water tiles. Each tile is 12 x 12 cells of two triangles, with 6
 		// unshared vertices per cell (864 vertices) and triangle indices 0..n-1. Unshared vertices
@@ -247,38 +247,38 @@ public class Game : MonoBehaviour{
 
 			for(int i=0;i<90;i++){
 
-				GameObject ThatGuy = new GameObject("Water" + i.ToString() + "," + q.ToString());
-				ThatGuy.transform.SetParent(MainThing.transform);
+				GameObject WaterTile = new GameObject("Water" + i.ToString() + "," + q.ToString());
+				WaterTile.transform.SetParent(Water.transform);
 
 				var mesh = new Mesh();
-				ThatGuy.AddComponent (typeof(MeshFilter));
-				ThatGuy.AddComponent (typeof(MeshRenderer));
+				WaterTile.AddComponent (typeof(MeshFilter));
+				WaterTile.AddComponent (typeof(MeshRenderer));
 
-				Vector3[] sumpn = new Vector3[WaterGridSize*WaterGridSize*6];
+				Vector3[] TileVertices = new Vector3[WaterGridSize*WaterGridSize*6];
 
 				for (int x = 0; x < WaterGridSize; x++) for (int z = 0; z < WaterGridSize; z++) {
-					sumpn[(x * WaterGridSize + z) * 6] = new Vector3(x + i*WaterGridSize, 0, z + q*WaterGridSize + 1);
-					sumpn[(x * WaterGridSize + z) * 6 + 1] = new Vector3(x + i*WaterGridSize + 1, 0, z + q*WaterGridSize + 1);
-					sumpn[(x * WaterGridSize + z) * 6 + 2] = new Vector3(x + i*WaterGridSize + 1, 0, z + q*WaterGridSize);
-					sumpn[(x * WaterGridSize + z) * 6 + 3] = new Vector3(x + i*WaterGridSize, 0, z + q*WaterGridSize + 1);
-					sumpn[(x * WaterGridSize + z) * 6 + 4] = new Vector3(x + i*WaterGridSize + 1, 0, z + q*WaterGridSize);
-					sumpn[(x * WaterGridSize + z) * 6 + 5] = new Vector3(x + i*WaterGridSize, 0, z + q*WaterGridSize);
+					TileVertices[(x * WaterGridSize + z) * 6] = new Vector3(x + i*WaterGridSize, 0, z + q*WaterGridSize + 1);
+					TileVertices[(x * WaterGridSize + z) * 6 + 1] = new Vector3(x + i*WaterGridSize + 1, 0, z + q*WaterGridSize + 1);
+					TileVertices[(x * WaterGridSize + z) * 6 + 2] = new Vector3(x + i*WaterGridSize + 1, 0, z + q*WaterGridSize);
+					TileVertices[(x * WaterGridSize + z) * 6 + 3] = new Vector3(x + i*WaterGridSize, 0, z + q*WaterGridSize + 1);
+					TileVertices[(x * WaterGridSize + z) * 6 + 4] = new Vector3(x + i*WaterGridSize + 1, 0, z + q*WaterGridSize);
+					TileVertices[(x * WaterGridSize + z) * 6 + 5] = new Vector3(x + i*WaterGridSize, 0, z + q*WaterGridSize);
 				}
 
-				int[] thingymabobmat = new int[sumpn.Length];
+				int[] TileTriangles = new int[TileVertices.Length];
 
-				for(int c=0;c<sumpn.Length;c++) thingymabobmat[c] = c;
+				for(int c=0;c<TileVertices.Length;c++) TileTriangles[c] = c;
 
-				mesh.vertices = sumpn;
-				mesh.triangles = thingymabobmat;
+				mesh.vertices = TileVertices;
+				mesh.triangles = TileTriangles;
 				mesh.uv = new Vector2[mesh.vertices.Length];
 				mesh.RecalculateNormals();
 				mesh.RecalculateBounds();
 
-				((MeshFilter)ThatGuy.GetComponent (typeof(MeshFilter))).mesh = mesh;
-				ThatGuy.renderer.material = WaterMaterial;
+				((MeshFilter)WaterTile.GetComponent (typeof(MeshFilter))).mesh = mesh;
+				WaterTile.renderer.material = WaterMaterial;
 
-				ThatGuy.layer = 8;
+				WaterTile.layer = 8;
 
 			}
 
@@ -289,23 +289,23 @@ public class Game : MonoBehaviour{
 
 		waveScale = 3; //water
 
-		MeshFilter[] stuff = new MeshFilter[MainThing.transform.childCount];
-		LinkedObjects = new GameObject[MainThing.transform.childCount];
+		MeshFilter[] Filters = new MeshFilter[Water.transform.childCount];
+		LinkedObjects = new GameObject[Water.transform.childCount];
 
 		LinkedObjectsBounds = new Bounds[LinkedObjects.Length];
 
 		int qq = 0;
 
-		foreach(Transform child in MainThing.transform){
+		foreach(Transform child in Water.transform){
 
-			stuff[qq] = (MeshFilter)child.gameObject.GetComponent(typeof(MeshFilter));
+			Filters[qq] = (MeshFilter)child.gameObject.GetComponent(typeof(MeshFilter));
 			LinkedObjects[qq] = child.gameObject;
-			stuff[qq] = (MeshFilter)child.GetComponent(typeof(MeshFilter));
+			Filters[qq] = (MeshFilter)child.GetComponent(typeof(MeshFilter));
 			qq++;
 		}
 
-		meshes = new Mesh[stuff.Length];
-		for(int i=0;i<meshes.Length;i++) meshes[i] = stuff[i].mesh;
+		meshes = new Mesh[Filters.Length];
+		for(int i=0;i<meshes.Length;i++) meshes[i] = Filters[i].mesh;
 
 		MeshesVisible = new bool[meshes.Length]; //water
 
@@ -317,9 +317,9 @@ public class Game : MonoBehaviour{
 
 		// The water is shifted only after its base vertices are captured. The vertices stay in
 		// local space, and WaterHeightAtPosition subtracts this position.
-		Vector3 TempWater2 = MainThing.transform.position;
-		TempWater2.x = MainThing.transform.position.x -10;
-		MainThing.transform.position = TempWater2;
+		Vector3 TempWater2 = Water.transform.position;
+		TempWater2.x = Water.transform.position.x -10;
+		Water.transform.position = TempWater2;
 
 		if(Saver.GetBoolean("MuteIt")){ AudioListener.volume = 0;}else{AudioListener.volume = 1;}
 
@@ -481,11 +481,11 @@ public class Game : MonoBehaviour{
 		TargetPos = Vector3.Lerp(TargetPos, Platforms[Score+1].transform.position,Time.deltaTime*3);
 		if(!IsMenu) Player.transform.LookAt(new Vector3(TargetPos.x,Player.position.y + JumpAngle*2,TargetPos.z));
 
-		bool DidTwork = false;
+		bool Touched = false;
 
 		foreach(CustomTouch touch in Menus.Touches){
 
-			DidTwork = true;
+			Touched = true;
 
 			if(PlayerSelection){
 				
@@ -549,7 +549,7 @@ public class Game : MonoBehaviour{
 
 		Inertia = Mathf.Lerp(Inertia,0,Time.deltaTime * 3);
 
-		if(!DidTwork){
+		if(!Touched){
 
 			PlayerCam.position = new Vector3(PlayerCam.position.x,
 			                                 PlayerCam.position.y,
@@ -1407,12 +1407,12 @@ public class Game : MonoBehaviour{
 
 		}
 
-		if(TheStuff != null){
+		if(LedgeMeshes != null){
 
 			// Meshes made with new Mesh() are not freed when their GameObjects are destroyed, so
 			// they are tracked here and destroyed explicitly.
-			for(int i=0;i<TheStuff.Count;i++) Destroy(TheStuff[i]);
-			TheStuff.Clear();
+			for(int i=0;i<LedgeMeshes.Count;i++) Destroy(LedgeMeshes[i]);
+			LedgeMeshes.Clear();
 
 		}
 	
@@ -1432,7 +1432,7 @@ public class Game : MonoBehaviour{
 			if(System.DateTime.Now.Subtract(Saver.GetDate("LastVideo")).TotalSeconds > Menus.Tune("TimeBetweenVideos") && Random.value < 0.5f) IsVisible = true;
 		}
 
-		TheStuff = new List<Mesh>();
+		LedgeMeshes = new List<Mesh>();
 
 		//^^ Video
 
@@ -1442,12 +1442,12 @@ public class Game : MonoBehaviour{
 
 			Mesh OwnMesh = new Mesh();
 
-			TheStuff.Add(OwnMesh);
+			LedgeMeshes.Add(OwnMesh);
 
 			Ledge.AddComponent(typeof(MeshFilter));
 			Ledge.AddComponent(typeof(MeshRenderer));
 
-			Ledge.transform.SetParent(LegdeHolder.transform);
+			Ledge.transform.SetParent(LedgeHolder.transform);
 
 			if(ii == 0){
 
@@ -1472,11 +1472,11 @@ public class Game : MonoBehaviour{
 					//video
 					if(IsVisible && Random.value < 0.1f && !HasVideo){
 
-						GameObject crystalInstance = (GameObject)Instantiate(FilmReel);
-						crystalInstance.transform.SetParent(Ledge.transform);
-						crystalInstance.transform.localScale = Vector3.one * 0.15f;
-						crystalInstance.transform.localPosition = new Vector3(0,0.7f,0);
-						crystalInstance.transform.localRotation = Quaternion.identity;
+						GameObject reelInstance = (GameObject)Instantiate(FilmReel);
+						reelInstance.transform.SetParent(Ledge.transform);
+						reelInstance.transform.localScale = Vector3.one * 0.15f;
+						reelInstance.transform.localPosition = new Vector3(0,0.7f,0);
+						reelInstance.transform.localRotation = Quaternion.identity;
 						HasVideo = true;
 
 
@@ -1612,89 +1612,89 @@ public class Game : MonoBehaviour{
 			for(int i=0;i<6;i++){
 
 				// The numeric name is how MeltLedge and DriftLedge find and order the pieces.
-				GameObject tehmesh = new GameObject(i.ToString());
+				GameObject Piece = new GameObject(i.ToString());
 				
-				Mesh secondmesh = new Mesh();
+				Mesh PieceMesh = new Mesh();
 				
-				TheStuff.Add(secondmesh);
+				LedgeMeshes.Add(PieceMesh);
 				
-				tehmesh.AddComponent(typeof(MeshFilter));
-				tehmesh.AddComponent(typeof(MeshRenderer));
+				Piece.AddComponent(typeof(MeshFilter));
+				Piece.AddComponent(typeof(MeshRenderer));
 				
 				// Each piece has 3 top vertices plus 3 side walls of 6 vertices (two triangles)
 				// each, reaching down to local Y = -1: 3 + 18 = 21.
 				Vector3[] newVertices2 = new Vector3[15 + 6];
-				Vector3[] tempThing = new Vector3[3];
-				tempThing[0] = newVertices[i*3 + 0];
-				tempThing[1] = newVertices[i*3 + 1];
-				tempThing[2] = newVertices[i*3 + 2];
+				Vector3[] Corners = new Vector3[3];
+				Corners[0] = newVertices[i*3 + 0];
+				Corners[1] = newVertices[i*3 + 1];
+				Corners[2] = newVertices[i*3 + 2];
 				
-				newVertices2[0] = tempThing[0];
-				newVertices2[1] = tempThing[1];
-				newVertices2[2] = tempThing[2];
+				newVertices2[0] = Corners[0];
+				newVertices2[1] = Corners[1];
+				newVertices2[2] = Corners[2];
 				
-				int whatuh = 3;
+				int VertexIndex = 3;
 				
 				for(int ee=0;ee<3;ee++){
 					
-					newVertices2[whatuh] = tempThing[ee];
-					whatuh++;
+					newVertices2[VertexIndex] = Corners[ee];
+					VertexIndex++;
 					
-					newVertices2[whatuh] = new Vector3(tempThing[ee].x, -1, tempThing[ee].z);
-					whatuh++;
+					newVertices2[VertexIndex] = new Vector3(Corners[ee].x, -1, Corners[ee].z);
+					VertexIndex++;
 					
-					newVertices2[whatuh] = new Vector3(tempThing[(ee+1)%3].x, -1, tempThing[(ee+1)%3].z);
-					whatuh++;
+					newVertices2[VertexIndex] = new Vector3(Corners[(ee+1)%3].x, -1, Corners[(ee+1)%3].z);
+					VertexIndex++;
 
-					newVertices2[whatuh] = tempThing[(ee+1)%3];
-					whatuh++;
+					newVertices2[VertexIndex] = Corners[(ee+1)%3];
+					VertexIndex++;
 
-					newVertices2[whatuh] = tempThing[ee];
-					whatuh++;
+					newVertices2[VertexIndex] = Corners[ee];
+					VertexIndex++;
 
-					newVertices2[whatuh] = new Vector3(tempThing[(ee+1)%3].x, -1, tempThing[(ee+1)%3].z);
-					whatuh++;
+					newVertices2[VertexIndex] = new Vector3(Corners[(ee+1)%3].x, -1, Corners[(ee+1)%3].z);
+					VertexIndex++;
 
 				}
 				
-				secondmesh.vertices = newVertices2;
+				PieceMesh.vertices = newVertices2;
 				
-				int[] komgme = new int[newVertices2.Length];
-				Color[] teadad = new Color[newVertices2.Length];
+				int[] Triangles = new int[newVertices2.Length];
+				Color[] Colors = new Color[newVertices2.Length];
 
-				float Rando = Random.Range(0.94f,1);
+				float Brightness = Random.Range(0.94f,1);
 				
 				for(int cc=0;cc<newVertices2.Length;cc++){
 					
 					if(cc < 3){
 						
-						teadad[cc] = new Color(Rando*0.92f,Rando,1);
+						Colors[cc] = new Color(Brightness*0.92f,Brightness,1);
 
 					}else{
 						
-						teadad[cc] = new Color(0.8f,0.95f,1);
+						Colors[cc] = new Color(0.8f,0.95f,1);
 						
 					}
 					
 					// Bottom-edge vertices are darkened halfway, which shades the walls.
-					if(newVertices2[cc].y == -1) teadad[cc] = Color.Lerp(teadad[cc], Color.black, 0.5f);
+					if(newVertices2[cc].y == -1) Colors[cc] = Color.Lerp(Colors[cc], Color.black, 0.5f);
 					
-					komgme[cc] = cc;
+					Triangles[cc] = cc;
 					
 				}
 		
-				secondmesh.colors = teadad;
-				secondmesh.triangles = komgme;
-				secondmesh.uv = new Vector2[secondmesh.vertices.Length];
-				secondmesh.RecalculateNormals();
+				PieceMesh.colors = Colors;
+				PieceMesh.triangles = Triangles;
+				PieceMesh.uv = new Vector2[PieceMesh.vertices.Length];
+				PieceMesh.RecalculateNormals();
 				
-				((MeshFilter)tehmesh.GetComponent(typeof(MeshFilter))).mesh = secondmesh;
-				tehmesh.renderer.material = LedgeMaterial;
-				tehmesh.layer = 9;
-				tehmesh.transform.SetParent(Ledge.transform);
-				tehmesh.transform.localPosition = Vector3.zero;
-				tehmesh.transform.localRotation = Quaternion.identity;
-				tehmesh.transform.localScale = Vector3.one;
+				((MeshFilter)Piece.GetComponent(typeof(MeshFilter))).mesh = PieceMesh;
+				Piece.renderer.material = LedgeMaterial;
+				Piece.layer = 9;
+				Piece.transform.SetParent(Ledge.transform);
+				Piece.transform.localPosition = Vector3.zero;
+				Piece.transform.localRotation = Quaternion.identity;
+				Piece.transform.localScale = Vector3.one;
 
 			}
 
@@ -1704,25 +1704,25 @@ public class Game : MonoBehaviour{
 		InitialPositions = new Vector3[Platforms.Count];
 		for(int q=0;q<Periods.Length;q++){
 
-			float SomeValue;
+			float BobFrequency;
 
 			// Vertical bob frequencies alternate between fast (0.9 to 1) and slow (0.7 to 0.8) on
 			// neighbouring floes.
 			if(LastPeriod < 0.85f){
 
-				SomeValue = Random.Range(0.9f,1);
+				BobFrequency = Random.Range(0.9f,1);
 
 			}else{
 
-				SomeValue = Random.Range(0.7f,0.8f);
+				BobFrequency = Random.Range(0.7f,0.8f);
 
 			}
 
-			LastPeriod = SomeValue;
+			LastPeriod = BobFrequency;
 
 			// The bob frequency also rises with floe number. With the defaults, 0.01*1 = 0.01 (cap
 			// 0.5), so floe 50 bobs 1.5 times faster than its base.
-			Periods[q] = new Vector3(Random.Range(0.5f,1.5f),SomeValue * (1 + q * Mathf.Clamp(0.01f * Menus.Tune("TunePeriodIncrease"), 0, Menus.Tune("TunePeriodCap"))),Random.Range(0.5f,1.5f));
+			Periods[q] = new Vector3(Random.Range(0.5f,1.5f),BobFrequency * (1 + q * Mathf.Clamp(0.01f * Menus.Tune("TunePeriodIncrease"), 0, Menus.Tune("TunePeriodCap"))),Random.Range(0.5f,1.5f));
 
 			InitialPositions[q] = new Vector3(Platforms[q].transform.position.x, 1.2f, Platforms[q].transform.position.z);
 			if(q == 0) InitialPositions[q].y = 0.8f;
@@ -1790,10 +1790,10 @@ public class Game : MonoBehaviour{
 
 		for(int i=0;i<meshes.Length;i++){
 
-			Color[] colorPolEarly = new Color[allBaseVertices[i].Length];
+			Color[] Colors = new Color[allBaseVertices[i].Length];
 
-			for (int j = 0; j < colorPolEarly.Length; j++) colorPolEarly[j] = Color.Lerp(FirstColorPlease, SecondColorPlease, allBaseVertices[i][j].z * 0.05f);
-			meshes[i].colors = colorPolEarly;
+			for (int j = 0; j < Colors.Length; j++) Colors[j] = Color.Lerp(FirstColorPlease, SecondColorPlease, allBaseVertices[i][j].z * 0.05f);
+			meshes[i].colors = Colors;
 
 		}
 
@@ -1878,15 +1878,15 @@ public class Game : MonoBehaviour{
 	/// </summary>
 	public virtual float WaterHeightAtPosition(Vector3 Pos){
 
-		int WhichXarlos = (int)Mathf.Floor(Pos.z/WaterGridSize);
-		int JustIgnore = (int)(Mathf.Floor((Pos.x - MainThing.transform.position.x)/WaterGridSize) + 90 * WhichXarlos);
+		int TileRow = (int)Mathf.Floor(Pos.z/WaterGridSize);
+		int TileIndex = (int)(Mathf.Floor((Pos.x - Water.transform.position.x)/WaterGridSize) + 90 * TileRow);
 
-		int ArrayIndex = (int)Mathf.Floor(Pos.x % WaterGridSize); //this one (left to right)
+		int ColumnIndex = (int)Mathf.Floor(Pos.x % WaterGridSize); //this one (left to right)
 		int RowIndex = (int)Mathf.Floor(Pos.z % WaterGridSize); //while this one (down to up) 
 		
 		// Only one corner of the cell is sampled, with no blending between corners, so the result
 		// steps from cell to cell.
-		return allBaseVertices [JustIgnore][ArrayIndex * 6 * WaterGridSize + RowIndex*6].y;
+		return allBaseVertices [TileIndex][ColumnIndex * 6 * WaterGridSize + RowIndex*6].y;
 
 	}
 
@@ -1897,9 +1897,9 @@ public class Game : MonoBehaviour{
 
 		for(float i=0;i<4;i+=Time.deltaTime * 2){
 
-			float thingy = Mathf.Abs(Mathf.Cos(Mathf.Deg2Rad * i * 180));
+			float Alpha = Mathf.Abs(Mathf.Cos(Mathf.Deg2Rad * i * 180));
 
-			GameOverStrikethroughs[Index].color = GameOverStrikethroughs[Index].color = new Color(GameOverStrikethroughs[Index].color.r,GameOverStrikethroughs[Index].color.g,GameOverStrikethroughs[Index].color.b, thingy);
+			GameOverStrikethroughs[Index].color = GameOverStrikethroughs[Index].color = new Color(GameOverStrikethroughs[Index].color.r,GameOverStrikethroughs[Index].color.g,GameOverStrikethroughs[Index].color.b, Alpha);
 
 			float TempGuy = GameOverStrikethroughs[Index].color.a;
 
@@ -1911,9 +1911,9 @@ public class Game : MonoBehaviour{
 
 		for(float i=0;i<1;i+=Time.deltaTime * 2){
 
-			float thingy = 1-i;
+			float Alpha = 1-i;
 
-			GameOverStrikethroughs[Index].color = GameOverStrikethroughs[Index].color = new Color(GameOverStrikethroughs[Index].color.r,GameOverStrikethroughs[Index].color.g,GameOverStrikethroughs[Index].color.b, thingy);
+			GameOverStrikethroughs[Index].color = GameOverStrikethroughs[Index].color = new Color(GameOverStrikethroughs[Index].color.r,GameOverStrikethroughs[Index].color.g,GameOverStrikethroughs[Index].color.b, Alpha);
 			
 			float TempGuy = GameOverStrikethroughs[Index].color.a;			
 			
@@ -1927,9 +1927,9 @@ public class Game : MonoBehaviour{
 
 		for(float i=0;i<1;i+=Time.deltaTime * 2){
 			
-			float thingy = i * 0.8f;
+			float Alpha = i * 0.8f;
 			
-			GameOverGoals[Index].color = GameOverGoals[Index].color = new Color(GameOverGoals[Index].color.r, GameOverGoals[Index].color.g, GameOverGoals[Index].color.b, thingy);
+			GameOverGoals[Index].color = GameOverGoals[Index].color = new Color(GameOverGoals[Index].color.r, GameOverGoals[Index].color.g, GameOverGoals[Index].color.b, Alpha);
 			
 			yield return null;			
 			

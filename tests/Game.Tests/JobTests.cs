@@ -17,7 +17,7 @@ public class JobTests{
 		Assert.True(Game.MainMenu.activeInHierarchy);
 		Assert.False(Game.MainBest.gameObject.activeInHierarchy);
 		Assert.Equal("0", Game.MainCurrencyAmount.text);
-		Assert.Equal(360, GameObject.Find("MainThing").transform.childCount);
+		Assert.Equal(360, GameObject.Find("Water").transform.childCount);
 		Assert.Equal(150, Play.Floes.Count);
 		Assert.True(Game.Players[0].gameObject.activeInHierarchy);
 		Assert.False(Game.Players[1].gameObject.activeInHierarchy);
