@@ -181,7 +181,7 @@ public class Game : MonoBehaviour{
 
 				Transform Character = GameObject.Find(i.ToString()).transform;
 				Players.Add(Character);
-				PlayerNames.Add((Loc.L("Player" + i.ToString())).ToUpper());
+				PlayerNames.Add(Loc.L("Player" + i.ToString()).ToUpper());
 
 				foreach(Transform child in Character){
 
@@ -300,7 +300,6 @@ public class Game : MonoBehaviour{
 
 			Filters[qq] = (MeshFilter)child.gameObject.GetComponent(typeof(MeshFilter));
 			LinkedObjects[qq] = child.gameObject;
-			Filters[qq] = (MeshFilter)child.GetComponent(typeof(MeshFilter));
 			qq++;
 		}
 
@@ -686,7 +685,6 @@ public class Game : MonoBehaviour{
 		WaterSpurt.Play();
 
 		bool StartedNewLife = false;
-		bool Faded = false;
 
 		float Count = 0;
 
@@ -767,7 +765,6 @@ public class Game : MonoBehaviour{
 
 	public virtual IEnumerator BobLedgeOil(int Index){
 
-		float StartingPos = Platforms[Index].transform.position.y;
 		float StartingDiff = InitialPositions[Index].y - Platforms[Index].transform.position.y;
 
 		if(Types[Index] != 1){
@@ -985,10 +982,8 @@ public class Game : MonoBehaviour{
 
 		Vector2 Destination = new Vector2(0,camera.pixelHeight);
 		Vector3 StartingPoint = Obj.transform.position;
-		Vector3 StartingSize = Obj.transform.localScale;
 
 		float DistAway = Vector3.Distance(Obj.transform.position, transform.position);
-		float Dist = 999;
 
 		float Count = 0;
 
@@ -1007,7 +1002,7 @@ public class Game : MonoBehaviour{
 
 		if(IsReel){
 
-			InGameReel.color = InGameReel.color = new Color(InGameReel.color.r,InGameReel.color.g,InGameReel.color.b,1);
+			InGameReel.color = new Color(InGameReel.color.r,InGameReel.color.g,InGameReel.color.b,1);
 
 		}else{
 
@@ -1067,13 +1062,9 @@ public class Game : MonoBehaviour{
 			
 		}
 		
-		float Timer = 0;
-
 		while(Childs[0] != null){
 
 			while(Paused) yield return null;
-
-			Timer += Time.deltaTime;
 
 			for(int i=0;i<Childs.Length;i++) if(Childs[i] != null){
 
@@ -1237,8 +1228,6 @@ public class Game : MonoBehaviour{
 
 		float PlayerSpeed = 3.1f;
 		if(IsDeath) PlayerSpeed = 4;
-
-		Vector3[] newVerts = new Vector3[OrigVerts.Length];
 
 		float Timer = 0;
 
@@ -1842,8 +1831,7 @@ public class Game : MonoBehaviour{
 			
 			for (int j = 0; j < baseVertices.Length; j++){
 				
-				var vertex = new Vector3();
-				vertex = baseVertices[j];
+				var vertex = baseVertices[j];
 				
 				float waveSin = Mathf.Sin(1.25f * ((NewTime * WaveSpeed + vertex.z + vertex.y) * waveScale * 0.1f)) * NoiseStrength;
 				
@@ -1892,18 +1880,16 @@ public class Game : MonoBehaviour{
 
 	public virtual IEnumerator CompleteAchievement(int Index, string NewText){
 
-		GameOverStrikethroughs[Index].color = GameOverStrikethroughs[Index].color = new Color(GameOverStrikethroughs[Index].color.r,GameOverStrikethroughs[Index].color.g,GameOverStrikethroughs[Index].color.b, 0);
+		GameOverStrikethroughs[Index].color = new Color(GameOverStrikethroughs[Index].color.r,GameOverStrikethroughs[Index].color.g,GameOverStrikethroughs[Index].color.b, 0);
 		GameOverStrikethroughs[Index].gameObject.SetActive(true);
 
 		for(float i=0;i<4;i+=Time.deltaTime * 2){
 
 			float Alpha = Mathf.Abs(Mathf.Cos(Mathf.Deg2Rad * i * 180));
 
-			GameOverStrikethroughs[Index].color = GameOverStrikethroughs[Index].color = new Color(GameOverStrikethroughs[Index].color.r,GameOverStrikethroughs[Index].color.g,GameOverStrikethroughs[Index].color.b, Alpha);
+			GameOverStrikethroughs[Index].color = new Color(GameOverStrikethroughs[Index].color.r,GameOverStrikethroughs[Index].color.g,GameOverStrikethroughs[Index].color.b, Alpha);
 
-			float TempGuy = GameOverStrikethroughs[Index].color.a;
-
-			GameOverGoals[Index].color = GameOverGoals[Index].color = new Color(GameOverGoals[Index].color.r, GameOverGoals[Index].color.g, GameOverGoals[Index].color.b, TempGuy);
+			GameOverGoals[Index].color = new Color(GameOverGoals[Index].color.r, GameOverGoals[Index].color.g, GameOverGoals[Index].color.b, Alpha);
 
 			yield return null;
 
@@ -1913,11 +1899,9 @@ public class Game : MonoBehaviour{
 
 			float Alpha = 1-i;
 
-			GameOverStrikethroughs[Index].color = GameOverStrikethroughs[Index].color = new Color(GameOverStrikethroughs[Index].color.r,GameOverStrikethroughs[Index].color.g,GameOverStrikethroughs[Index].color.b, Alpha);
+			GameOverStrikethroughs[Index].color = new Color(GameOverStrikethroughs[Index].color.r,GameOverStrikethroughs[Index].color.g,GameOverStrikethroughs[Index].color.b, Alpha);
 			
-			float TempGuy = GameOverStrikethroughs[Index].color.a;			
-			
-			GameOverGoals[Index].color = GameOverGoals[Index].color = new Color(GameOverGoals[Index].color.r, GameOverGoals[Index].color.g, GameOverGoals[Index].color.b, TempGuy);
+			GameOverGoals[Index].color = new Color(GameOverGoals[Index].color.r, GameOverGoals[Index].color.g, GameOverGoals[Index].color.b, Alpha);
 			
 			yield return null;			
 			
@@ -1929,7 +1913,7 @@ public class Game : MonoBehaviour{
 			
 			float Alpha = i * 0.8f;
 			
-			GameOverGoals[Index].color = GameOverGoals[Index].color = new Color(GameOverGoals[Index].color.r, GameOverGoals[Index].color.g, GameOverGoals[Index].color.b, Alpha);
+			GameOverGoals[Index].color = new Color(GameOverGoals[Index].color.r, GameOverGoals[Index].color.g, GameOverGoals[Index].color.b, Alpha);
 			
 			yield return null;			
 			
@@ -1986,8 +1970,8 @@ public class Game : MonoBehaviour{
 
 			GameOverStrikethroughs[0].gameObject.SetActive(true);
 
-			GameOverGoals[0].color = GameOverGoals[0].color = new Color(GameOverGoals[0].color.r, GameOverGoals[0].color.g, GameOverGoals[0].color.b, 0.3f);
-			GameOverStrikethroughs[0].color = GameOverStrikethroughs[0].color = new Color(GameOverStrikethroughs[0].color.r, GameOverStrikethroughs[0].color.g, GameOverStrikethroughs[0].color.b, 0.3f);
+			GameOverGoals[0].color = new Color(GameOverGoals[0].color.r, GameOverGoals[0].color.g, GameOverGoals[0].color.b, 0.3f);
+			GameOverStrikethroughs[0].color = new Color(GameOverStrikethroughs[0].color.r, GameOverStrikethroughs[0].color.g, GameOverStrikethroughs[0].color.b, 0.3f);
 
 		}else{
 
@@ -2016,8 +2000,8 @@ public class Game : MonoBehaviour{
 			
 			GameOverStrikethroughs[1].gameObject.SetActive(true);
 			
-			GameOverGoals[1].color = GameOverGoals[1].color = new Color(GameOverGoals[1].color.r, GameOverGoals[1].color.g, GameOverGoals[1].color.b, 0.3f);
-			GameOverStrikethroughs[1].color = GameOverStrikethroughs[1].color = new Color(GameOverStrikethroughs[1].color.r, GameOverStrikethroughs[1].color.g, GameOverStrikethroughs[1].color.b, 0.3f);
+			GameOverGoals[1].color = new Color(GameOverGoals[1].color.r, GameOverGoals[1].color.g, GameOverGoals[1].color.b, 0.3f);
+			GameOverStrikethroughs[1].color = new Color(GameOverStrikethroughs[1].color.r, GameOverStrikethroughs[1].color.g, GameOverStrikethroughs[1].color.b, 0.3f);
 			
 		}else{
 
@@ -2074,8 +2058,8 @@ public class Game : MonoBehaviour{
 			
 			GameOverStrikethroughs[2].gameObject.SetActive(true);
 			
-			GameOverGoals[2].color = GameOverGoals[2].color = new Color(GameOverGoals[2].color.r, GameOverGoals[2].color.g, GameOverGoals[2].color.b, 0.3f);
-			GameOverStrikethroughs[2].color = GameOverStrikethroughs[2].color = new Color(GameOverStrikethroughs[2].color.r, GameOverStrikethroughs[2].color.g, GameOverStrikethroughs[2].color.b, 0.3f);
+			GameOverGoals[2].color = new Color(GameOverGoals[2].color.r, GameOverGoals[2].color.g, GameOverGoals[2].color.b, 0.3f);
+			GameOverStrikethroughs[2].color = new Color(GameOverStrikethroughs[2].color.r, GameOverStrikethroughs[2].color.g, GameOverStrikethroughs[2].color.b, 0.3f);
 			
 		}else{
 
@@ -2574,7 +2558,7 @@ public class Game : MonoBehaviour{
 		
 		for(float i=0;i<1;i+=Time.deltaTime){
 
-			MainTap.color = MainTap.color = new Color(MainTap.color.r, MainTap.color.g, MainTap.color.b, i*0.81f);
+			MainTap.color = new Color(MainTap.color.r, MainTap.color.g, MainTap.color.b, i*0.81f);
 			yield return null;
 
 		}
@@ -2604,8 +2588,8 @@ public class Game : MonoBehaviour{
 		if(Saver.GetBoolean("Doubler")){
 
 			StoreDoubler.interactable = false;
-			StoreCostDoubler.color = StoreCostDoubler.color = new Color(StoreCostDoubler.color.r, StoreCostDoubler.color.g, StoreCostDoubler.color.b, 0.3f);
-			StoreDoublerText.color = StoreDoublerText.color = new Color(StoreDoublerText.color.r, StoreDoublerText.color.g, StoreDoublerText.color.b, 0.3f);
+			StoreCostDoubler.color = new Color(StoreCostDoubler.color.r, StoreCostDoubler.color.g, StoreCostDoubler.color.b, 0.3f);
+			StoreDoublerText.color = new Color(StoreDoublerText.color.r, StoreDoublerText.color.g, StoreDoublerText.color.b, 0.3f);
 
 		}
 
