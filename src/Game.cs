@@ -1070,7 +1070,7 @@ public class Game : MonoBehaviour{
 
 				float Degrees = i * (360.0f/Childs.Length);
 
-				Childs[i].transform.Translate(new Vector3(-Mathf.Sin(0.017453292f * Degrees),0,-Mathf.Cos(0.017453292f * Degrees)) * Time.deltaTime * 2 * Directions[i] * 0.1f);
+				Childs[i].transform.Translate(new Vector3(-Mathf.Sin(Mathf.Deg2Rad * Degrees),0,-Mathf.Cos(Mathf.Deg2Rad * Degrees)) * Time.deltaTime * 2 * Directions[i] * 0.1f);
 				Childs[i].transform.Rotate(new Vector3(0,Turnings[i] * Time.deltaTime * 2,0));
 
 			}
@@ -1144,7 +1144,7 @@ public class Game : MonoBehaviour{
 		
 					float Degrees = i * (360.0f/Childs.Length);
 		
-					Childs[i].transform.Translate(new Vector3(-Mathf.Sin(0.017453292f * Degrees),0,-Mathf.Cos(0.017453292f * Degrees)) * Time.deltaTime * 2 * Directions[i] * MeltMultiplier);
+					Childs[i].transform.Translate(new Vector3(-Mathf.Sin(Mathf.Deg2Rad * Degrees),0,-Mathf.Cos(Mathf.Deg2Rad * Degrees)) * Time.deltaTime * 2 * Directions[i] * MeltMultiplier);
 					Childs[i].transform.Rotate(new Vector3(0,Turnings[i] * Time.deltaTime * 20,0));
 					// Each piece shrinks at its own random rate. Directions of 0.5 to 1 make a
 					// piece vanish after 3.3 to 6.7 s.
